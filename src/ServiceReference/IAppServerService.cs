@@ -20,6 +20,7 @@ namespace KNmRdfonBD.ServiceReference
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmRdfonWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmRdfonWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmRdfonWCF/AS_GetParams", ReplyAction="http://kactus/IKNmRdfonWCF/AS_GetParamsResponse")]
