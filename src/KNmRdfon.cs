@@ -133,8 +133,8 @@ namespace KNmRdfonBD
         public object AS_DataRequest(string ProviderName, object Data)
         {
             object[] PA;
-            // Anything other than DBNull is cast to object[], so a scalar here throws
-            // InvalidCastException, which the general handler turns into a COMException.
+            // Anything other than DBNull is cast to object[] before the try, because the retry in
+            // the catch uses PA, so a scalar here throws InvalidCastException to the caller.
             if (!(Data is DBNull))
             {
                 PA = (object[])Data;
