@@ -40,11 +40,12 @@ namespace AppServer
             Check();
             lock (tables)
             {
-                if (!tables.ContainsKey(ProviderName))
+                List<object> rows;
+                if (!tables.TryGetValue(ProviderName, out rows))
                 {
-                    tables[ProviderName] = new List<object>();
+                    rows = tables[ProviderName] = new List<object>();
                 }
-                tables[ProviderName].AddRange((object[])Delta);
+                rows.AddRange((object[])Delta);
             }
             ErrorCount = 0;
             return null;
@@ -56,7 +57,8 @@ namespace AppServer
             object[] rows;
             lock (tables)
             {
-                rows = Count < 0 ? Table(ProviderName).ToArray() : Table(ProviderName).Take(Count).ToArray();
+                List<object> table = Table(ProviderName);
+                rows = (Count < 0 ? table : table.Take(Count)).ToArray();
             }
             RecsOut = rows.Length;
             return rows;
