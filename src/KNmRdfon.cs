@@ -16,8 +16,8 @@ namespace KNmRdfonBD
     public class KNmRdfon : IKNmRdfon, IAppServer, IDisposable
     {
         /// <summary>
-        /// Replaced by Set_Appserver on every reconnect; the old channel is dropped without being
-        /// closed, and Dispose only ever closes the current one.
+        /// Replaced by Set_Appserver on every reconnect, which aborts the old channel first; Dispose
+        /// closes the current one.
         /// </summary>
         private IAppServerService com = null;
         /// <summary>
@@ -547,6 +547,10 @@ namespace KNmRdfonBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<KNmRdfonBD.ServiceReference.IAppServerService>(valueA, valueB).Channel;
         }
 
