@@ -293,18 +293,18 @@ namespace KNmRdfonBD
             }
             catch (CommunicationException Ex)
             {
-                // Connection failures are not thrown: the caller gets 0, an output of 0 and the
-                // exception text in p_txtError. This method must not reconnect itself, because
-                // InicializaServer calls it.
+                // Connection failures are not thrown: the caller gets 1 (a failed login), an
+                // output of 0 and the exception text in p_txtError. This method must not reconnect
+                // itself, because InicializaServer calls it.
                 p_data_out = 0;
                 p_txtError = Ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException Ex)
             {
                 p_data_out = 0;
                 p_txtError = Ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception Ex)
             {
@@ -525,9 +525,8 @@ namespace KNmRdfonBD
 
         /// <summary>
         /// Rebuilds the channel from the stored endpoint arguments and replays the stored login. A
-        /// login returning 1 throws with the server's error text. A login that fails to connect
-        /// returns 0 and is not treated as an error, so the retried call runs on an unconfirmed
-        /// session.
+        /// login returning 1 throws with the server's error text, or with the connection error
+        /// when the login fails to connect.
         /// </summary>
         private void InicializaServer()
         {

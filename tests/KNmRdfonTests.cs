@@ -219,10 +219,10 @@ namespace Tests
         }
 
         [Fact]
-        public void ProgramLogin_with_the_server_down_returns_0_and_the_error()
+        public void ProgramLogin_with_the_server_down_returns_1_and_the_error()
         {
             host.Stop();
-            Assert.Equal(0, server.ProgramLogin(new object[] { "usuario", "clave" }, out dataOut, out error));
+            Assert.Equal(1, server.ProgramLogin(new object[] { "usuario", "clave" }, out dataOut, out error));
             Assert.Equal(0, dataOut);
             Assert.NotEmpty(error);
         }
