@@ -13,7 +13,7 @@ namespace KNmRdfonBD
         /// <summary>
         /// Must be called first; it creates the channel the other members use.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

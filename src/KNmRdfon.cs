@@ -31,8 +31,8 @@ namespace KNmRdfonBD
         /// Endpoint arguments from the last Set_Appserver call, reused by InicializaServer to
         /// rebuild the channel.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         /// <summary>
         /// User-facing text appended to the exception type name when a call fails for inactivity or
         /// timeout and no retry is made.
@@ -530,7 +530,7 @@ namespace KNmRdfonBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // Overwrites g_data_out and g_Txterror with this login's results.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
@@ -542,15 +542,15 @@ namespace KNmRdfonBD
         /// Records the arguments before creating the channel, so InicializaServer can rebuild it
         /// later.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<KNmRdfonBD.ServiceReference.IAppServerService>(valueA, valueB).Channel;
+            com = new ServiceWrapper<KNmRdfonBD.ServiceReference.IAppServerService>(host, port).Channel;
         }
 
         public void Dispose()
