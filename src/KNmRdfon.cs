@@ -37,7 +37,7 @@ namespace KNmRdfonBD
         /// User-facing text appended to the exception type name when a call fails for inactivity or
         /// timeout and no retry is made.
         /// </summary>
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -161,7 +161,7 @@ namespace KNmRdfonBD
             }
             catch (TimeoutException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + Message);
+                throw new COMException(Ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception Ex)
             {
@@ -186,7 +186,7 @@ namespace KNmRdfonBD
             }
             catch (TimeoutException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + Message);
+                throw new COMException(Ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception Ex)
             {
@@ -211,7 +211,7 @@ namespace KNmRdfonBD
             }
             catch (TimeoutException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + Message);
+                throw new COMException(Ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception Ex)
             {
@@ -236,7 +236,7 @@ namespace KNmRdfonBD
             }
             catch (TimeoutException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + Message);
+                throw new COMException(Ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception Ex)
             {
@@ -262,7 +262,7 @@ namespace KNmRdfonBD
             }
             catch (TimeoutException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + Message);
+                throw new COMException(Ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception Ex)
             {
@@ -339,11 +339,11 @@ namespace KNmRdfonBD
             }
             catch (CommunicationException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + Message);
+                throw new COMException(Ex.GetType().FullName + InactivityMessage);
             }
             catch (TimeoutException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + Message);
+                throw new COMException(Ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception Ex)
             {
@@ -367,11 +367,11 @@ namespace KNmRdfonBD
             }
             catch (CommunicationException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + "  " + Message);
+                throw new COMException(Ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + "  " + Message);
+                throw new COMException(Ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception Ex)
             {
@@ -391,11 +391,11 @@ namespace KNmRdfonBD
             }
             catch (CommunicationException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + "  " + Message);
+                throw new COMException(Ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + "  " + Message);
+                throw new COMException(Ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception Ex)
             {
@@ -420,11 +420,11 @@ namespace KNmRdfonBD
             }
             catch (CommunicationException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + "  " + Message);
+                throw new COMException(Ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + "  " + Message);
+                throw new COMException(Ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception Ex)
             {
@@ -446,11 +446,11 @@ namespace KNmRdfonBD
             }
             catch (CommunicationException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + "  " + Message);
+                throw new COMException(Ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + "  " + Message);
+                throw new COMException(Ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception Ex)
             {
@@ -471,11 +471,11 @@ namespace KNmRdfonBD
             }
             catch (CommunicationException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + "  " + Message);
+                throw new COMException(Ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException Ex)
             {
-                throw new COMException(Ex.GetType().FullName + "  " + Message);
+                throw new COMException(Ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception Ex)
             {
