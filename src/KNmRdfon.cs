@@ -89,7 +89,7 @@ namespace KNmRdfonBD
             object[] PA;
             // Any value that is not already an object[] is wrapped as the single element of a new
             // array; for example the string "x" becomes { "x" }.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 PA = (object[])Params;
             }
@@ -437,8 +437,7 @@ namespace KNmRdfonBD
             try
             {
                 object[] data1 = (object[])pDataIN;
-                int Rt = com.GenerarRMT(data1);
-                return Rt;
+                return com.GenerarRMT(data1);
             }
             catch (FaultException Ex)
             {
@@ -550,7 +549,7 @@ namespace KNmRdfonBD
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<KNmRdfonBD.ServiceReference.IAppServerService>(host, port).Channel;
+            com = new ServiceWrapper<IAppServerService>(host, port).Channel;
         }
 
         public void Dispose()
